@@ -69,11 +69,11 @@ namespace Quest.Toad.ToadTuningLab
 		public TuningLab(Guid parentDocumentForm, Quest.Toad.Db.IConnection connection, string sqlText, string explainPlan, string parsingUser, bool fullTuningLab, int productID)
 		{
 			this.connection = connection;
-			this.connectionXML = BuildTuningLabConnectionXML(connection);
 			this.parentDocumentForm = parentDocumentForm;
 			this.sqlText = sqlText;
 			this.explainPlan = explainPlan;
 			this.parsingUser = parsingUser;
+			this.connectionXML = BuildTuningLabConnectionXML(connection);
 			this.fullTuningLab = fullTuningLab;
 			this.productID = productID;
 		}
