@@ -36,8 +36,8 @@ namespace Quest.Toad.ToadTuningLab
 				return;
 			}
 
-			TuningLab m_tuningLab = new TuningLab(parentDocumentForm, Global.MainForm.Connection, sqlText, explainPlan, parsingUser, fullTuningLab, productID);
-			m_tuningLab.OpenTuningLab();
+			TuningLab tuningLab = new TuningLab(parentDocumentForm, Global.MainForm.Connection, sqlText, explainPlan, parsingUser, fullTuningLab, productID);
+			tuningLab.OpenTuningLab();
 		}
 
 		public static void Start(object sender, ITrl[] trls)
@@ -98,14 +98,14 @@ namespace Quest.Toad.ToadTuningLab
                     m_inProcTuningLab = null;
                     m_inProcTuningLab = new InProcTuningLabClass();
                     System.Runtime.InteropServices.ComTypes.IConnectionPointContainer cpc = (System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)this.m_inProcTuningLab;
-                    TuningLabEventsSink m_tuningLabEventsSink = new TuningLabEventsSink(this, m_inProcTuningLab);
+                    TuningLabEventsSink tuningLabEventsSink = new TuningLabEventsSink(this, m_inProcTuningLab);
 
                     Guid IID_IInProcTuningLabEvents = typeof(IInProcTuningLabEvents).GUID;
                     cpc.FindConnectionPoint(ref IID_IInProcTuningLabEvents, out m_connectionPoint);
                     // The sink must be advised before OpenTuningLab, so that callbacks raised
                     // while the lab opens are received. The cookie identifies this advise on the
                     // connection point.
-                    m_connectionPoint.Advise(m_tuningLabEventsSink, out this.connectionPointCookie);
+                    m_connectionPoint.Advise(tuningLabEventsSink, out this.connectionPointCookie);
 
                     m_inProcTuningLab.SupportedEvents = 27;
                     String strErrorDescription;
@@ -358,11 +358,11 @@ namespace Quest.Toad.ToadTuningLab
 			if (ScriptText.Length > 0)
 			{
 				// Open new window
-                Editor.EditorForm m_editorForm = new Editor.EditorForm();
-                Global.MainForm.AddDocument(m_editorForm);
+                Editor.EditorForm editorForm = new Editor.EditorForm();
+                Global.MainForm.AddDocument(editorForm);
 
 				// Paste the text into the form
-                m_editorForm.ReceiveSql(ScriptText + "\r\n");
+                editorForm.ReceiveSql(ScriptText + "\r\n");
 			}
 		}
 
@@ -380,12 +380,12 @@ namespace Quest.Toad.ToadTuningLab
 
 		public void OnReturnSQL(string SQLText)
 		{
-			ISqlDocument sqlW = SqlDocument.NewSqlDocument();
-			if (sqlW != null)
+			ISqlDocument sqlDocument = SqlDocument.NewSqlDocument();
+			if (sqlDocument != null)
 			{
 				// The returned SQL is bound to the connection this lab was opened with.
-				sqlW.SetConnection(tuningLab.Connection);
-				sqlW.ReceiveSql(SQLText);
+				sqlDocument.SetConnection(tuningLab.Connection);
+				sqlDocument.ReceiveSql(SQLText);
 			}
 		}
 
@@ -400,12 +400,12 @@ namespace Quest.Toad.ToadTuningLab
 			if (ScriptText.Length > 0)
 			{
 				// Open new window
-				Editor.EditorForm m_editorForm = new Editor.EditorForm();
-				Global.MainForm.AddDocument(m_editorForm);
+				Editor.EditorForm editorForm = new Editor.EditorForm();
+				Global.MainForm.AddDocument(editorForm);
 
 				// Paste the text into the form and execute it
-                m_editorForm.ReceiveSql(ScriptText + "\r\n");
-				m_editorForm.ExecuteSqlScript();
+                editorForm.ReceiveSql(ScriptText + "\r\n");
+				editorForm.ExecuteSqlScript();
 			}
 		}
 
