@@ -58,7 +58,7 @@ namespace Quest.Toad.ToadTuningLab
 		private string parsingUser = "";
 		private bool fullTuningLab;
 		private int productID;
-		private int connectionPointCookie = (-1);
+		private int connectionPointCookie = -1;
 
 		InProcTuningLabClass m_inProcTuningLab = null;
 		System.Runtime.InteropServices.ComTypes.IConnectionPoint m_connectionPoint = null;
@@ -95,7 +95,6 @@ namespace Quest.Toad.ToadTuningLab
 				{
                     // A new COM object is created on every call, so each call gets its own
                     // instance and its own event sink.
-                    m_inProcTuningLab = null;
                     m_inProcTuningLab = new InProcTuningLabClass();
                     System.Runtime.InteropServices.ComTypes.IConnectionPointContainer cpc = (System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)this.m_inProcTuningLab;
                     TuningLabEventsSink tuningLabEventsSink = new TuningLabEventsSink(this, m_inProcTuningLab);
@@ -149,14 +148,14 @@ namespace Quest.Toad.ToadTuningLab
 			// OpenTuningLab then opens nothing and shows no message.
 			switch (connection.Type)
 			{
-				case ("SqlServer"):
-				case ("SqlAzure"):
+				case "SqlServer":
+				case "SqlAzure":
 					return BuildSqlServerConnectionXML(connection);
-				case ("MySQL"):
+				case "MySQL":
 					return BuildMySQLConnectionXML(connection);
-				case ("Oracle"):
+				case "Oracle":
 					return BuildOracleConnectionXML(connection);
-				case ("DB2"):
+				case "DB2":
 					return BuildDB2ConnectionXML(connection);
 				default:
 					break;
@@ -392,7 +391,7 @@ namespace Quest.Toad.ToadTuningLab
 		public void OnRunScript(string ScriptText)
 		{
 			// A script made only of a number is ignored without opening an editor.
-			if (IsStringNumber(ScriptText) == true)
+			if (IsStringNumber(ScriptText))
 			{
 				return;
 			}
