@@ -8,11 +8,10 @@ using System.Data;
 using System.Runtime.InteropServices;
 using System.Collections;
 using System.Xml;
-// Using Plugin
 using Quest.Toad.Trl;
-using Quest.Toad.Client;									// IClient
+using Quest.Toad.Client;
 using Quest.Toad.Util;
-using Quest.Toad.Interop.QPRB;										// Globals
+using Quest.Toad.Interop.QPRB;
 
 
 
